@@ -1,0 +1,13 @@
+using System.Diagnostics.CodeAnalysis;
+using Microsoft.EntityFrameworkCore;
+using Talrenia.Common.EFCore;
+using Talrenia.Common.Helpers;
+using Talrenia.Common.Models;
+
+namespace Talrenia.CodeMaintenance.Data;
+
+public interface ICodeMaintenanceDbContext<TKey> : IDbContext, IDisposable
+	where TKey : struct, IEquatable<TKey>
+{
+	GenericDbSet<ICodeTableMaintenanceLog<TKey>> CodeTableMaintenanceLog { get; }
+}

@@ -1,0 +1,6 @@
+namespace Talrenia.Common.EFCore;
+
+public class SysColumn
+{
+    public string name { get; set; }
+}
