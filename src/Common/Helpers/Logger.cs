@@ -3,6 +3,7 @@ using System.Collections.Immutable;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Talrenia.Common.EFCore;
 using Talrenia.Common.Models;
@@ -34,7 +35,9 @@ namespace Talrenia.Common.Helpers
         }
         
         readonly IErrorLogDbContext<TKey> db;
+        readonly IServiceScopeFactory? serviceScopeFactory;
         public string? Source { get; set; }
+        public LogLevel MinimumLevel { get; set; } = LogLevel.Trace;
 
         private Guid? _Batch;
 
@@ -61,10 +64,17 @@ namespace Talrenia.Common.Helpers
             this.db = db;
         }
 
+        public Logger(IServiceScopeFactory serviceScopeFactory)
+        {
+            this.serviceScopeFactory = serviceScopeFactory;
+        }
+
         public virtual void WriteLogEntryDB(LogEntryErrorLevel ErrorLevel, string? Source, string? Message, string? StackTrace = null, Guid? Batch = null)
         {
             try
             {
+                using var scope = serviceScopeFactory?.CreateScope();
+                var db = scope?.ServiceProvider.GetRequiredService<IErrorLogDbContext<TKey>>() ?? this.db;
                 IErrorLog<TKey> entry = db.ErrorLog.New();
                 entry.ErrorLevel = ErrorLevel.ToString();
                 entry.Source = Source;
@@ -161,6 +171,9 @@ namespace Talrenia.Common.Helpers
         [MethodImpl(MethodImplOptions.NoInlining)]
         void Microsoft.Extensions.Logging.ILogger.Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
         {
+            if (logLevel < MinimumLevel)
+                return;
+
             var st = new StackTrace();
             var sf = st.GetFrame(1);
             string? LogSource = sf?.GetMethod()?.Name;
@@ -207,7 +220,7 @@ namespace Talrenia.Common.Helpers
 
         bool Microsoft.Extensions.Logging.ILogger.IsEnabled(LogLevel logLevel)
         {
-            return true;
+            return logLevel >= MinimumLevel;
         }
 
         IDisposable Microsoft.Extensions.Logging.ILogger.BeginScope<TState>(TState state)

@@ -32,7 +32,7 @@ namespace Talrenia.Common.Helpers
             }
         }
 
-        public ILogger CreateLogger(string categoryName)
+        public Microsoft.Extensions.Logging.ILogger CreateLogger(string categoryName)
         {
             if (disposed) throw new ObjectDisposedException(nameof(LoggerProvider<TKey>));
 
@@ -44,7 +44,8 @@ namespace Talrenia.Common.Helpers
             return loggers.GetOrAdd(categoryName, name => 
                 new Logger<TKey>(serviceScopeFactory) 
                 { 
-                    Source = options.DefaultSource ?? categoryName 
+                    Source = options.DefaultSource ?? categoryName,
+                    MinimumLevel = options.MinimumLevel
                 });
         }
 
@@ -147,7 +148,7 @@ namespace Talrenia.Common.Helpers
         /// <summary>
         /// Логгер, который ничего не делает
         /// </summary>
-        private class NullLogger : ILogger
+        private class NullLogger : Microsoft.Extensions.Logging.ILogger
         {
             public IDisposable BeginScope<TState>(TState state) => null;
             

@@ -33,7 +33,8 @@ namespace Talrenia.Common.Security
 
             foreach (PropertyInfo p in entity.GetType().GetProperties())
             {
-                if (!p.GetGetMethod()!.IsVirtual && !p.PropertyType.Name.Contains("ICollection"))
+                if (!p.GetGetMethod()!.IsVirtual && !p.PropertyType.Name.Contains("ICollection")
+                    && db.Entry(entity).Metadata.FindProperty(p.Name)?.IsKey() != true)
                 {
                     if (p.AclAccessLevel() == AclType.Open)
                     {

@@ -1,0 +1,6 @@
+namespace Talrenia.Common.EFCore;
+
+public interface IDbContext
+{
+	int SaveChanges();
+}

@@ -1,0 +1,3 @@
+namespace Talrenia.Common.Helpers;
+
+public record TableInfo(Type ClrType, string Database, string Name, string Schema, string DisplayName);

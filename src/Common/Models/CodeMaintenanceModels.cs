@@ -1,0 +1,6 @@
+namespace Talrenia.Common.Models;
+
+public interface ICodeTableMaintenanceLog<TKey>
+	where TKey : struct, IEquatable<TKey>
+{
+}

@@ -1,0 +1,8 @@
+namespace Talrenia.Common.Security
+{
+    public enum AclType
+    {
+        Open,
+        Denied
+    }
+}
