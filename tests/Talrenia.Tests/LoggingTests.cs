@@ -20,12 +20,14 @@ public class LoggingTests
         logger.LogError(new InvalidOperationException("boom", new Exception("inner")));
         logger.LogMessage(LogEntryErrorLevel.Warning, "careful");
         ((Microsoft.Extensions.Logging.ILogger)logger).LogDebug("debug {Value}", 7);
+        ((Microsoft.Extensions.Logging.ILogger)logger).LogCritical("down");
 
         var rows = db.Set<ErrorLogEntry>().ToList();
-        Assert.Equal(3, rows.Count);
+        Assert.Equal(4, rows.Count);
         Assert.Contains(rows, r => r.ErrorLevel == "Error" && r.Message == "boom\r\ninner" && r.Source == nameof(LoggerWritesOneRowPerCall));
         Assert.Contains(rows, r => r.ErrorLevel == "Warning" && r.Message == "careful" && r.Batch == null);
         Assert.Contains(rows, r => r.ErrorLevel == "Debug" && r.Message == "debug 7");
+        Assert.Contains(rows, r => r.ErrorLevel == "Error" && r.Message == "down");
     }
 
     [Fact]

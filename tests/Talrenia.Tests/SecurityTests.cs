@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using Talrenia.Common.Helpers;
 using Talrenia.Common.Security;
 using Xunit;
@@ -18,6 +19,32 @@ public class SecurityTests
         var company = setup.TableInfos.Single(t => t.ClrType == typeof(Company));
         Assert.Equal(new TableInfo(typeof(Company), "main", "Company", "dbo", "Customer company"), company);
         Assert.Equal("Contact", setup.TableInfos.Single(t => t.ClrType == typeof(Contact)).DisplayName);
+
+        using var officeDb = new OfficeDb();
+        var officeSetup = new EFReflectionSetup<OfficeDb>();
+        officeSetup.ConfigureContext(officeDb);
+        Assert.Equal(new[] { "Home", "Work" }, officeSetup.ForeignKeys[typeof(Office)].Order());
+        Assert.Empty(officeSetup.ForeignKeys[typeof(Address)]);
+    }
+
+    [Owned]
+    public class Address
+    {
+        public string City { get; set; } = "";
+    }
+
+    public class Office
+    {
+        public int Id { get; set; }
+        public Address? Home { get; set; }
+        public Address? Work { get; set; }
+    }
+
+    private class OfficeDb : DbContext
+    {
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder) => optionsBuilder.UseSqlite("DataSource=:memory:");
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder) => modelBuilder.Entity<Office>();
     }
 
     [Fact]

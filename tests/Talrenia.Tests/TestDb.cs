@@ -26,6 +26,7 @@ public class Company : ICompany<Guid>
     public DateTime? ChangeDate { get; set; }
     public string? ChangeUser { get; set; }
     public virtual ICollection<Contact> Contacts { get; set; } = new List<Contact>();
+    public string Label => Name;
 }
 
 public class Contact : IContact<Guid>

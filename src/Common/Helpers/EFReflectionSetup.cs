@@ -66,7 +66,8 @@ namespace Talrenia.Common.Helpers
             {
                 var navigations = entityType.GetNavigations();
                 var names = navigations.Select(a => a.Name).ToList();
-                result.Add(entityType.ClrType, names);
+                if (!result.TryAdd(entityType.ClrType, names))
+                    result[entityType.ClrType].AddRange(names);
             }
 
             return result;

@@ -214,6 +214,7 @@ namespace Talrenia.Common.Helpers
                  LogLevel.Warning => LogEntryErrorLevel.Warning,
                  LogLevel.Debug => LogEntryErrorLevel.Debug,
                  LogLevel.Error => LogEntryErrorLevel.Error,
+                 LogLevel.Critical => LogEntryErrorLevel.Error,
                  _ => LogEntryErrorLevel.Information
              };
         }

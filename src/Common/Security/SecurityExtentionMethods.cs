@@ -34,7 +34,7 @@ namespace Talrenia.Common.Security
             foreach (PropertyInfo p in entity.GetType().GetProperties())
             {
                 if (!p.GetGetMethod()!.IsVirtual && !p.PropertyType.Name.Contains("ICollection")
-                    && db.Entry(entity).Metadata.FindProperty(p.Name)?.IsKey() != true)
+                    && db.Entry(entity).Metadata.FindProperty(p.Name)?.IsKey() == false)
                 {
                     if (p.AclAccessLevel() == AclType.Open)
                     {
