@@ -9,9 +9,9 @@ namespace Talrenia.Common.EFCore
         public virtual void SaveChangesAudit(DbContext db, string UserName)
         {
             var dt = DateTimeOffset.Now;
-            var saveChanged = db.ChangeTracker.Entries().Where(a => a.State == EntityState.Added || a.State == EntityState.Modified).ToList();
+            var changedEntries = db.ChangeTracker.Entries().Where(a => a.State == EntityState.Added || a.State == EntityState.Modified).ToList();
 
-            foreach (var e in saveChanged)
+            foreach (var e in changedEntries)
             {
                 foreach (string p in e.CurrentValues.Properties.Select(a => a.Name))
                 {

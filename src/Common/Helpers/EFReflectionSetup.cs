@@ -33,8 +33,8 @@ namespace Talrenia.Common.Helpers
         
         public virtual void ConfigureForeignKeys(DbContext dbContext)
         {
-            var t = GetForeignKeyProperties(dbContext);
-            foreach (var kv in t)
+            var foreignKeyProperties = GetForeignKeyProperties(dbContext);
+            foreach (var kv in foreignKeyProperties)
             {
                 _foreignKeys[kv.Key] = kv.Value.ToImmutableHashSet();
             }
@@ -75,24 +75,24 @@ namespace Talrenia.Common.Helpers
 
         public virtual void ConfigureTableInfos(DbContext dbContext)
         {
-            var tabelInfos = GetTableInfos(dbContext);
-            TableInfos = tabelInfos.ToImmutableList();
+            var tableInfos = GetTableInfos(dbContext);
+            TableInfos = tableInfos.ToImmutableList();
         }
 
         protected virtual List<TableInfo> GetTableInfos(DbContext db)
         {
             List<TableInfo> result = new List<TableInfo>();
             var entityTypes = db.Model.GetEntityTypes().ToList();
-            var nameConnection = db.Database.GetDbConnection().Database;
+            var databaseName = db.Database.GetDbConnection().Database;
             
             foreach (var entityType in entityTypes)
             {
                 string? name = entityType.GetTableName();
                 string? schema = entityType.GetSchema() ?? DefaultSchema;
-                var disjname = GetDisplayName(entityType);
+                var displayName = GetDisplayName(entityType);
                 
                 if (name != null)
-                    result.Add(new TableInfo(entityType.ClrType, nameConnection, name, schema, disjname));
+                    result.Add(new TableInfo(entityType.ClrType, databaseName, name, schema, displayName));
             }
 
             return result;

@@ -25,14 +25,14 @@ namespace Talrenia.Common.Security
 
             bool ProcessProperty(string propertyName, object value)
             {
-                var cachedProp2 = ReflectionImplementation.GetPropertyInfo(targetType, propertyName);
-                if (cachedProp2 != null)
+                var targetProp = ReflectionImplementation.GetPropertyInfo(targetType, propertyName);
+                if (targetProp != null)
                 {
-                    if(cachedProp2!.PropertyInfo.AclAccessLevel() != AclType.Open)
+                    if(targetProp.PropertyInfo.AclAccessLevel() != AclType.Open)
                         return false;
 
-                    var setter2 = cachedProp2.SetMethod;
-                    setter2?.Invoke(target, new object[] {value});
+                    var setter = targetProp.SetMethod;
+                    setter?.Invoke(target, new object[] {value});
                     return true;
                 }
 

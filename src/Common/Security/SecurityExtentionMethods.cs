@@ -9,15 +9,15 @@ namespace Talrenia.Common.Security
         // Only property level access is checked
         public static AclType AclAccessLevel(this PropertyInfo prop)
         {
-            var act = prop.GetCustomAttributes(typeof(FieldACL), true)
+            var fieldAcls = prop.GetCustomAttributes(typeof(FieldACL), true)
                     .Cast<FieldACL>()
                     .ToArray();
-            if (act.Length == 0)
+            if (fieldAcls.Length == 0)
                 return AclType.Open;
 
             AclType ret = AclType.Denied;
 
-            foreach (var fa in act)
+            foreach (var fa in fieldAcls)
             {
                 var v = fa.Access;
                 if(v < ret) ret = v;
