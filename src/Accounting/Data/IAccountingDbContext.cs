@@ -1,9 +1,6 @@
-using System.Diagnostics.CodeAnalysis;
-using Microsoft.EntityFrameworkCore;
 using Talrenia.Company.Data;
 using Talrenia.Workflow.Data;
 using Talrenia.Common.EFCore;
-using Talrenia.Common.Helpers;
 using Talrenia.Common.Models;
 
 namespace Talrenia.Accounting.Data;

@@ -1,7 +1,4 @@
-using Microsoft.EntityFrameworkCore;
 using Talrenia.Common.EFCore;
-using Talrenia.Common;
-using Microsoft.Extensions.Logging;
 using Talrenia.Common.Models;
 
 namespace Talrenia.Attachments.Data

@@ -1,10 +1,4 @@
-using System.Diagnostics.CodeAnalysis;
-using Microsoft.EntityFrameworkCore;
 using Talrenia.Common.Models;
-using Talrenia.Company.Data;
-using Talrenia.Workflow.Data;
-using Talrenia.Accounting.Data;
-using Talrenia.Common.Helpers;
 
 namespace Talrenia.Common.EFCore;
 

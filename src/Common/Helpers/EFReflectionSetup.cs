@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata;
-using Talrenia.Common.EFCore;
 
 namespace Talrenia.Common.Helpers
 {

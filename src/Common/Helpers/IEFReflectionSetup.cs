@@ -1,8 +1,5 @@
 using System.Collections.Immutable;
-using System.ComponentModel.DataAnnotations.Schema;
-using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Talrenia.Common.Helpers;
 

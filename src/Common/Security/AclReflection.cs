@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Reflection;
 using Talrenia.Common.Helpers;
 
 namespace Talrenia.Common.Security

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Metadata;
-using Microsoft.Extensions.Logging.Abstractions;
 using Talrenia.Common.Helpers;
 
 namespace Talrenia.Common.Validation

@@ -1,7 +1,4 @@
-using System.Diagnostics.CodeAnalysis;
-using Microsoft.EntityFrameworkCore;
 using Talrenia.Common.EFCore;
-using Talrenia.Common.Helpers;
 using Talrenia.Common.Models;
 
 namespace Talrenia.Company.Data;

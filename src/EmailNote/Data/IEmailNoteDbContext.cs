@@ -1,4 +1,3 @@
-using Talrenia.Common;
 using Talrenia.Common.EFCore;
 using Talrenia.Attachments.Data;
 using Talrenia.Common.Models;

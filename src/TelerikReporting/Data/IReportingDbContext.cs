@@ -1,8 +1,4 @@
-using System.Diagnostics.CodeAnalysis;
-using Microsoft.EntityFrameworkCore;
 using Talrenia.Common.EFCore;
-using Talrenia.Common.Helpers;
-using Talrenia.Common.Models;
 using Talrenia.TelerikReporting.Models;
 
 namespace Talrenia.TelerikReporting.Data;
