@@ -71,8 +71,7 @@ public class GenericDbSet<TEntity> : IQueryable<TEntity>, IAsyncEnumerable<TEnti
 
     public virtual TEntity New()
     {
-        var primaryKey = GetPrimaryKey();
-        var property = primaryKey.Properties.First();
+        GetPrimaryKey();
         var entity = (TEntity)Activator.CreateInstance(GetEntityType())!;
         return entity;
     }
